@@ -1,0 +1,21 @@
+public partial class _Default
+{
+    protected System.Web.UI.WebControls.Button Button2;
+    protected System.Web.UI.WebControls.Button Button5;
+    protected System.Web.UI.WebControls.RadioButton RadioButton1;
+    protected System.Web.UI.WebControls.RadioButton RadioButton2;
+    protected System.Web.UI.WebControls.RadioButton RadioButton3;
+    protected System.Web.UI.WebControls.Button Button1;
+    protected System.Web.UI.WebControls.Label Label1;
+    protected System.Web.UI.WebControls.TextBox TextBox1;
+    protected System.Web.UI.WebControls.Label Label2;
+    protected System.Web.UI.WebControls.TextBox TextBox2;
+    protected System.Web.UI.WebControls.Label Label3;
+    protected System.Web.UI.WebControls.TextBox TextBox3;
+    protected System.Web.UI.WebControls.Label Label4;
+    protected System.Web.UI.WebControls.TextBox TextBox4;
+    protected System.Web.UI.WebControls.Button Button4;
+    protected System.Web.UI.WebControls.Button Button3;
+    protected System.Web.UI.WebControls.GridView GridView1;
+    protected System.Web.UI.HtmlControls.HtmlForm form1;
+}
