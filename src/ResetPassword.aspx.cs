@@ -56,7 +56,7 @@ public partial class ResetPassword : System.Web.UI.Page
             WriteWebConfig(username, pass);
         }
         
-        Response.Redirect("login.aspx");
+        Response.Redirect("Login.aspx");
     }
 
     public void WriteWebConfig(string strKey, string strValue)
