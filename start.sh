@@ -24,6 +24,6 @@ up 1433 || nohup dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll > /tmp/s
 wait_up 1433
 up 9000 || MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > /tmp/security-mono.log 2>&1 &
 wait_up 9000
-up 8080 || nginx -p "$PWD/" -c nginx.conf
+up 8080 || nginx -p "$PWD/" -c nginx.conf > /tmp/security-nginx.log 2>&1
 wait_up 8080
 echo "Security is running at http://127.0.0.1:8080/"

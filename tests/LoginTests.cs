@@ -1,0 +1,28 @@
+public class LoginTests
+{
+    [Fact]
+    public void AccountsLandOnTheOrdersPage_AndBadInputIsAnswered()
+    {
+        Assert.EndsWith("/Default.aspx", new Browser().LogIn("admin", "admin123").Url);
+        Assert.EndsWith("/Default.aspx", new Browser().LogIn("staff", "staff123").Url);
+        Assert.EndsWith("/Default.aspx", new Browser().LogIn("root", "ROOT_PASSWORD").Url);
+
+        var wrong = new Browser().LogIn("admin", "staff123");
+        Assert.EndsWith("/Login.aspx", wrong.Url);
+        Assert.Contains("alert('用户名或密码不正确！')", wrong.Html);
+        Assert.Contains("alert('请输入用户名或密码！')", new Browser().LogIn("admin", "").Html);
+    }
+
+    [Fact]
+    public void OnlyWhitelistedAddressesMayLogIn()
+    {
+        var local = new Browser().Get("Login.aspx");
+        Assert.Matches(@"<title>\s*127\.0\.0\.1\s*</title>", local.Html);
+        Assert.DoesNotContain("disabled", local.Html);
+
+        var other = new Browser("192.0.2.50").Get("Login.aspx");
+        Assert.Matches(@"<title>\s*192\.0\.2\.50\s*</title>", other.Html);
+        Assert.Matches("<input [^>]*name=\"btnLogin\"[^>]*disabled=", other.Html);
+        Assert.Matches("<input [^>]*name=\"txtUsername\"[^>]*disabled=", other.Html);
+    }
+}

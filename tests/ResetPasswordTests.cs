@@ -1,0 +1,33 @@
+public class ResetPasswordTests
+{
+    static readonly string WebConfig = Path.Combine(AppContext.BaseDirectory, "../../../../src/Web.config");
+
+    static Browser Reset(string password) =>
+        new Browser().LogIn("staff", "staff123").Get("ResetPassword.aspx")
+            .Post(("TextBox2", password), ("TextBox3", password), ("Button1", "确定"));
+
+    [Fact]
+    public void TheNewPasswordLogsIn_AndTheOldNoLonger()
+    {
+        string before = File.ReadAllText(WebConfig);
+        try
+        {
+            Assert.EndsWith("/Login.aspx", Reset("changed1").Url);
+            Assert.Contains("<add key=\"staff\" value=\"" + Convert.ToHexString(System.Security.Cryptography.MD5.HashData("changed1"u8)) + "\"", File.ReadAllText(WebConfig));
+            Assert.EndsWith("/Default.aspx", new Browser().LogIn("staff", "changed1").Url);
+            Assert.Contains("用户名或密码不正确", new Browser().LogIn("staff", "staff123").Html);
+        }
+        finally
+        {
+            File.WriteAllText(WebConfig, before);
+        }
+    }
+
+    [Fact]
+    public void AShortPasswordChangesNothing()
+    {
+        string before = File.ReadAllText(WebConfig);
+        Assert.Contains("密码不能少于6个字符", Reset("abc12").Html);
+        Assert.Equal(before, File.ReadAllText(WebConfig));
+    }
+}
