@@ -20,6 +20,7 @@ public class ResetPasswordTests
         finally
         {
             File.WriteAllText(WebConfig, before);
+            Thread.Sleep(1000); // Mono drops a request that comes while this change unloads the site
         }
     }
 
