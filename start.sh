@@ -20,10 +20,14 @@ if ! runuser -u postgres -- psql -tAc "select 1 from pg_database where datname='
     runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 < stubs/dborder.sql
 fi
 
-up 1433 || nohup dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll > /tmp/security-sqlserver.log 2>&1 &
+if ! up 1433; then
+    nohup dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll > /tmp/security-sqlserver.log 2>&1 < /dev/null &
+fi
 wait_up 1433
-up 9000 || MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > /tmp/security-mono.log 2>&1 &
+if ! up 9000; then
+    MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > /tmp/security-mono.log 2>&1 < /dev/null &
+fi
 wait_up 9000
-up 8080 || nginx -p "$PWD/" -c nginx.conf > /tmp/security-nginx.log 2>&1
+up 8080 || nginx -p "$PWD/" -c nginx.conf > /tmp/security-nginx.log 2>&1 < /dev/null
 wait_up 8080
 echo "Security is running at http://127.0.0.1:8080/"
