@@ -13,6 +13,9 @@ public class OrdersTests
     static List<string> Search(Browser page, string range, params (string, string)[] fields) =>
         Names(page.Post([("range", range), ("TextBox1", ""), ("TextBox2", ""), ("TextBox3", ""), ("TextBox4", ""), .. fields, ("Button4", "搜索")]));
 
+    static Browser List(Browser page, string range = "RadioButton3") =>
+        page.Post(("range", range), ("Button1", "查看订单"));
+
     static Browser Click(Browser page, string argument) =>
         page.Post(("__EVENTTARGET", "GridView1"), ("__EVENTARGUMENT", argument));
 
@@ -30,9 +33,9 @@ public class OrdersTests
         Orders.Add("recent", daysAgo: 2);
         Orders.Add("today");
         var page = Admin();
-        Assert.Equal(["today"], Names(page.Post(("range", "RadioButton1"), ("Button1", "查看订单"))));
-        Assert.Equal(["today", "recent"], Names(page.Post(("range", "RadioButton2"), ("Button1", "查看订单"))));
-        Assert.Equal(["today", "recent", "old"], Names(page.Post(("range", "RadioButton3"), ("Button1", "查看订单"))));
+        Assert.Equal(["today"], Names(List(page, "RadioButton1")));
+        Assert.Equal(["today", "recent"], Names(List(page, "RadioButton2")));
+        Assert.Equal(["today", "recent", "old"], Names(List(page, "RadioButton3")));
         Assert.Contains("共 3 条记录", page.Html);
     }
 
@@ -54,7 +57,7 @@ public class OrdersTests
     public void Paging_TheNextPageShowsTheRest()
     {
         for (int i = 0; i < 12; i++) Orders.Add("u" + i, daysAgo: i);
-        var page = Admin().Post(("range", "RadioButton3"), ("Button1", "查看订单"));
+        var page = List(Admin());
         Assert.Equal(10, Names(page).Count);
         Assert.Equal(["u10", "u11"], Names(Click(page, "Page$2")));
     }
@@ -65,7 +68,7 @@ public class OrdersTests
         Orders.Add("b");
         Orders.Add("c", daysAgo: 1);
         Orders.Add("a", daysAgo: 2);
-        var page = Admin().Post(("range", "RadioButton3"), ("Button1", "查看订单"));
+        var page = List(Admin());
         Assert.Equal(["c", "b", "a"], Names(Click(page, "Sort$userName")));
         Assert.Equal(["a", "b", "c"], Names(Click(page, "Sort$userName")));
     }
@@ -75,7 +78,7 @@ public class OrdersTests
     {
         int here = Orders.Add("here");
         int elsewhere = Orders.Add("elsewhere", daysAgo: 1, server: "10.9.9.9");
-        var page = Admin().Post(("range", "RadioButton3"), ("Button1", "查看订单"));
+        var page = List(Admin());
         Assert.Contains("alert('删除失败！服务器 10.9.9.9 不存在！')", Click(page, "Delete$1").Html);
         Assert.True(Orders.Exists(elsewhere));
         Assert.Equal(["here", "elsewhere"], Names(page));
@@ -89,7 +92,7 @@ public class OrdersTests
         int first = Orders.Add("first");
         int kept = Orders.Add("kept", daysAgo: 1);
         int third = Orders.Add("third", daysAgo: 2);
-        var page = Admin().Post(("range", "RadioButton3"), ("Button1", "查看订单"));
+        var page = List(Admin());
         page.Post(("range", "RadioButton3"), ("GridView1$ctl02$chkSelect", first.ToString()),
             ("GridView1$ctl04$chkSelect", third.ToString()), ("Button3", "删除选中"));
         Assert.Equal(["kept"], Names(page));
@@ -111,10 +114,10 @@ public class OrdersTests
     public void Roles_APlainUserSeesNoDeleting()
     {
         Orders.Add("order");
-        var admin = Admin().Post(("range", "RadioButton3"), ("Button1", "查看订单"));
+        var admin = List(Admin());
         Assert.Contains("Delete$0", admin.Html);
         Assert.Contains("name=\"Button3\"", admin.Html);
-        var user = new Browser().LogIn("staff", "staff123").Post(("range", "RadioButton3"), ("Button1", "查看订单"));
+        var user = List(new Browser().LogIn("staff", "staff123"));
         Assert.Equal(["order"], Names(user));
         Assert.DoesNotContain("Delete$", user.Html);
         Assert.DoesNotContain("name=\"Button3\"", user.Html);
