@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,9 +12,20 @@ public class Browser
     public string Html = "";
     public string Url = "";
 
-    public Browser(string? forwardedFor = null)
+    public Browser(string? forwardedFor = null, string from = "127.0.0.1")
     {
-        http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() })
+        var handler = new SocketsHttpHandler
+        {
+            CookieContainer = new CookieContainer(),
+            ConnectCallback = async (context, token) =>
+            {
+                var socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
+                socket.Bind(new IPEndPoint(IPAddress.Parse(from), 0));
+                await socket.ConnectAsync(context.DnsEndPoint, token);
+                return new NetworkStream(socket, true);
+            }
+        };
+        http = new HttpClient(handler)
         {
             BaseAddress = new Uri("http://127.0.0.1:8080/"), Timeout = TimeSpan.FromMinutes(2)
         };
