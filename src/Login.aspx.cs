@@ -17,24 +17,9 @@ public partial class Login2 : System.Web.UI.Page
     /// <returns></returns>
     public static string GetIPAddress()
     {
-        //获取客户端IP
+        //获取客户端IP：HTTP_VIA、HTTP_X_FORWARDED_FOR 由客户端自行填写，不可信，直接取连接的IP
         String ipAddress = String.Empty;
-        if (HttpContext.Current.Request.ServerVariables["HTTP_VIA"] != null)//获取代理服务器真实IP
-        {
-            if (HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"] != null)
-            {
-                ipAddress = HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"].ToString();
-            }
-            else
-            {
-                ipAddress = HttpContext.Current.Request.UserHostAddress;
-            }
-        }
-        else
-        {
-            //不是通过代理服务器，直接取IP
-            ipAddress = HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"].ToString();
-        }
+        ipAddress = HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"].ToString();
         return ipAddress;
     }
     protected void Page_Load(object sender, EventArgs e)
@@ -67,7 +52,7 @@ public partial class Login2 : System.Web.UI.Page
             Response.Write("<script>alert('请输入用户名或密码！');</script>");
             return;
         }
-        if (txtUsername.Text.Trim() == "root" && txtPwd.Text.Trim() == "ROOT_PASSWORD")
+        if (txtUsername.Text.Trim() == "root" && txtPwd.Text.Trim() == System.Configuration.ConfigurationManager.AppSettings["rootPwd"])
         {
             Session["login"] = "admin";
             Session["userName"] = "root";

@@ -14,15 +14,33 @@ public class LoginTests
     }
 
     [Fact]
-    public void OnlyWhitelistedAddressesMayLogIn()
+    public void OnlyWhitelistedAddressesMayLogIn_WhateverTheProxyHeadersSay()
     {
-        var local = new Browser().Get("Login.aspx");
+        var local = new Browser("192.0.2.50").Get("Login.aspx");
         Assert.Matches(@"<title>\s*127\.0\.0\.1\s*</title>", local.Html);
         Assert.DoesNotContain("disabled", local.Html);
 
-        var other = new Browser("192.0.2.50").Get("Login.aspx");
-        Assert.Matches(@"<title>\s*192\.0\.2\.50\s*</title>", other.Html);
+        var other = new Browser(from: "127.0.0.2").Get("Login.aspx");
+        Assert.Matches(@"<title>\s*127\.0\.0\.2\s*</title>", other.Html);
         Assert.Matches("<input [^>]*name=\"btnLogin\"[^>]*disabled=", other.Html);
         Assert.Matches("<input [^>]*name=\"txtUsername\"[^>]*disabled=", other.Html);
+    }
+
+    [Fact]
+    public void RootsPasswordIsWebConfigs()
+    {
+        string before = File.ReadAllText(ResetPasswordTests.WebConfig);
+        try
+        {
+            File.WriteAllText(ResetPasswordTests.WebConfig, before.Replace("value=\"ROOT_PASSWORD\"", "value=\"changed1\""));
+            Thread.Sleep(1000); // Mono drops a request that comes while this change unloads the site
+            Assert.EndsWith("/Default.aspx", new Browser().LogIn("root", "changed1").Url);
+            Assert.EndsWith("/Login.aspx", new Browser().LogIn("root", "ROOT_PASSWORD").Url);
+        }
+        finally
+        {
+            File.WriteAllText(ResetPasswordTests.WebConfig, before);
+            Thread.Sleep(1000);
+        }
     }
 }
