@@ -15,8 +15,8 @@ public partial class _Default : System.Web.UI.Page
 {
     string dbip = "";
 
-    private static DataSet dset;
-    public static int dgCount;//定义DataGrid记录数
+    private DataSet dset { get { return Session["dset"] as DataSet; } set { Session["dset"] = value; } }//各会话自己的查询结果
+    public int dgCount;//定义DataGrid记录数
     #region "转换代码"
     /// <summary>
     /// 将 UTF8 编码字符串转换为 GB2312 编码字符串

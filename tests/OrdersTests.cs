@@ -54,11 +54,13 @@ public class OrdersTests
     }
 
     [Fact]
-    public void Paging_TheNextPageShowsTheRest()
+    public void Paging_TheNextPageShowsTheRest_OfThisSessionsOwnList()
     {
         for (int i = 0; i < 12; i++) Orders.Add("u" + i, daysAgo: i);
         var page = List(Admin());
         Assert.Equal(10, Names(page).Count);
+        Assert.Equal(["u1", "u10", "u11"], Search(new Browser().LogIn("staff", "staff123"), "RadioButton3", ("TextBox1", "u1")));
+        Assert.Contains("共 0 条记录", Admin().Html);
         Assert.Equal(["u10", "u11"], Names(Click(page, "Page$2")));
     }
 
