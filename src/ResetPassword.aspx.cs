@@ -66,12 +66,12 @@ public partial class ResetPassword : System.Web.UI.Page
         XmlDocument doc = new XmlDocument();
         doc.XmlResolver = null;
         doc.Load(path);
-        XmlNodeList nodes = doc.DocumentElement.ChildNodes;   //取得所有第一层子元素， <configuration>
+        XmlNodeList nodes = doc.DocumentElement.SelectNodes("*");   //取得所有第一层子元素， <configuration>
         foreach (XmlElement xe1 in nodes)          //对第一层子元素进行遍例
         {
             if (xe1.Name == "appSettings")        //如果找到<appSettings> 
             {
-                XmlNodeList nls = xe1.ChildNodes;     //继续查它的子元素
+                XmlNodeList nls = xe1.SelectNodes("*");     //继续查它的子元素
                 //遍例<appSettings>的所有子元素
                 if (nls.Count > 0)
                 {

@@ -1,17 +1,19 @@
 public class ResetPasswordTests
 {
-    static readonly string WebConfig = Path.Combine(AppContext.BaseDirectory, "../../../../src/Web.config");
+    internal static readonly string WebConfig = Path.Combine(AppContext.BaseDirectory, "../../../../src/Web.config");
 
     static Browser Reset(string password) =>
         new Browser().LogIn("staff", "staff123").Get("ResetPassword.aspx")
             .Post(("TextBox2", password), ("TextBox3", password), ("Button1", "确定"));
 
     [Fact]
-    public void TheNewPasswordLogsIn_AndTheOldNoLonger()
+    public void TheNewPasswordLogsIn_AndTheOldNoLonger_WhateverCommentsWebConfigHolds()
     {
         string before = File.ReadAllText(WebConfig);
         try
         {
+            File.WriteAllText(WebConfig, before.Replace("<appSettings>", "<!-- 设置 --><appSettings><!-- 用户 -->"));
+            Thread.Sleep(1000);
             Assert.EndsWith("/Login.aspx", Reset("changed1").Url);
             Assert.Contains("<add key=\"staff\" value=\"" + Convert.ToHexString(System.Security.Cryptography.MD5.HashData("changed1"u8)) + "\"", File.ReadAllText(WebConfig));
             Assert.EndsWith("/Default.aspx", new Browser().LogIn("staff", "changed1").Url);
