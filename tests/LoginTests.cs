@@ -27,20 +27,10 @@ public class LoginTests
     }
 
     [Fact]
-    public void RootsPasswordIsWebConfigs()
-    {
-        string before = File.ReadAllText(ResetPasswordTests.WebConfig);
-        try
+    public void RootsPasswordIsWebConfigs() =>
+        ResetPasswordTests.WithWebConfig(config => config.Replace("value=\"ROOT_PASSWORD\"", "value=\"changed1\""), () =>
         {
-            File.WriteAllText(ResetPasswordTests.WebConfig, before.Replace("value=\"ROOT_PASSWORD\"", "value=\"changed1\""));
-            Thread.Sleep(1000); // Mono drops a request that comes while this change unloads the site
             Assert.EndsWith("/Default.aspx", new Browser().LogIn("root", "changed1").Url);
             Assert.EndsWith("/Login.aspx", new Browser().LogIn("root", "ROOT_PASSWORD").Url);
-        }
-        finally
-        {
-            File.WriteAllText(ResetPasswordTests.WebConfig, before);
-            Thread.Sleep(1000);
-        }
-    }
+        });
 }
