@@ -6,21 +6,33 @@ public class ResetPasswordTests
         new Browser().LogIn("staff", "staff123").Get("ResetPassword.aspx")
             .Post(("TextBox2", password), ("TextBox3", password), ("Button1", "确定"));
 
-    // Runs the steps with Web.config changed as given, then gives it back. Each change unloads the site,
-    // and Mono drops a request that comes in meanwhile, so each is given a second.
+    // Runs the steps with Web.config changed as given, then gives it back.
     internal static void WithWebConfig(Func<string, string> change, Action steps)
     {
         string before = File.ReadAllText(WebConfig);
         try
         {
-            File.WriteAllText(WebConfig, change(before));
-            Thread.Sleep(1000);
+            Write(change(before));
             steps();
         }
         finally
         {
-            File.WriteAllText(WebConfig, before);
-            Thread.Sleep(1000);
+            Write(before);
+        }
+    }
+
+    // Each change restarts the site, and Mono fails a request that comes in while the old one unloads:
+    // the file is replaced whole, which Mono sees as one change and not two, and this waits until a session
+    // from before the change is gone, as the restart takes it along.
+    static void Write(string config)
+    {
+        var earlier = new Browser().LogIn("admin", "admin123");
+        File.WriteAllText(WebConfig + ".new", config);
+        File.Move(WebConfig + ".new", WebConfig, true);
+        for (int tries = 0; earlier.Get("Default.aspx").Url.EndsWith("/Default.aspx"); tries++)
+        {
+            Assert.True(tries < 100, "the site did not restart on Web.config's change");
+            Thread.Sleep(100);
         }
     }
 
