@@ -55,14 +55,14 @@ public partial class _Default : System.Web.UI.Page
         try
         {
             // 创建两个编码对象
-            Encoding utf8 = Encoding.GetEncoding(65001);
+            Encoding utf8 = Encoding.GetEncoding("utf-8");
             Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
             // gb2312编码的字符串 -> gb2312编码的字节数组
             byte[] gb2312Bytes = gb2312.GetBytes(strGB2312);
 
             // gb2312编码的字节数组 -> utf-8编码的字节数组
-            byte[] utf8Bytes = System.Text.Encoding.Convert(gb2312, utf8, gb2312Bytes);
+            byte[] utf8Bytes = Encoding.Convert(gb2312, utf8, gb2312Bytes);
 
             // 最后将 utf-8编码的字节数组 -> utf-8编码的字符串
             string strUTF8 = utf8.GetString(utf8Bytes);
