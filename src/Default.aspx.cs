@@ -344,9 +344,9 @@ public partial class _Default : System.Web.UI.Page
     protected void GridView1_RowDeleting(object sender, GridViewDeleteEventArgs e)
     {
         //得到DataKey值
-        string coop = GridView1.DataKeys[e.RowIndex].Value.ToString();
+        string id = GridView1.DataKeys[e.RowIndex].Value.ToString();
         string site = GridView1.Rows[e.RowIndex].Cells[10].Text;         //得到站点号
-        ExecDelete(site, coop); //执行SQL语句
+        ExecDelete(site, id); //执行SQL语句
         Button1_Click(null,null);
 
     }
@@ -362,9 +362,9 @@ public partial class _Default : System.Web.UI.Page
             HtmlInputCheckBox b = (HtmlInputCheckBox)gr.Cells[12].FindControl("chkSelect");
             if (b.Checked)
             {
-                string coop = b.Value;
+                string id = b.Value;
                 string site = gr.Cells[10].Text;
-                ExecDelete(site, coop);
+                ExecDelete(site, id);
             }
         }
         Button1_Click(null, null);
