@@ -81,7 +81,7 @@ public partial class _Default : System.Web.UI.Page
         {
             Response.Redirect("Login.aspx", true);
         }
-        else if ((Session["login"]).ToString() == "admin")
+        else if (Session["login"].ToString() == "admin")
         {
             GridView1.Columns[11].Visible = true;
             Button3.Visible = true;
@@ -151,7 +151,7 @@ public partial class _Default : System.Web.UI.Page
         dv.Sort = "orderTime desc";
         GridView1.DataSource = dv;
 
-        if ((Session["login"]).ToString() == "admin")
+        if (Session["login"].ToString() == "admin")
         {
             GridView1.Columns[11].Visible = true;
             Button3.Visible = true;
@@ -279,7 +279,7 @@ public partial class _Default : System.Web.UI.Page
         DataView dv = dset.Tables["orders"].DefaultView;
         GridView1.DataSource = dv;
 
-        if ((Session["login"]).ToString() == "admin")
+        if (Session["login"].ToString() == "admin")
         {
             GridView1.Columns[11].Visible = true;
             Button3.Visible = true;
@@ -324,7 +324,7 @@ public partial class _Default : System.Web.UI.Page
 
         GridView1.DataSource = dv;
 
-        if ((Session["login"]).ToString() == "admin")
+        if (Session["login"].ToString() == "admin")
         {
             GridView1.Columns[11].Visible = true;
             Button3.Visible = true;
