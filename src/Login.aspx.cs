@@ -18,8 +18,7 @@ public partial class Login2 : System.Web.UI.Page
     public static string GetIPAddress()
     {
         //获取客户端IP：HTTP_VIA、HTTP_X_FORWARDED_FOR 由客户端自行填写，不可信，直接取连接的IP
-        String ipAddress = HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"].ToString();
-        return ipAddress;
+        return HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"];
     }
     protected void Page_Load(object sender, EventArgs e)
     {
