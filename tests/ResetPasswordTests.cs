@@ -1,6 +1,6 @@
 public class ResetPasswordTests
 {
-    internal static readonly string WebConfig = Path.Combine(AppContext.BaseDirectory, "../../../../src/Web.config");
+    static readonly string WebConfig = Path.Combine(AppContext.BaseDirectory, "../../../../src/Web.config");
 
     static Browser Reset(string password) =>
         new Browser().LogIn("staff", "staff123").Get("ResetPassword.aspx")
